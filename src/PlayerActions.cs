@@ -83,7 +83,6 @@ public class PlayerActions : MonoBehaviour
 	/// Written by Level on unpause so that recording and replay share the same frame origin.
 	/// </summary>
 	public int StartTime { set { _startTime = value; } }
-	private bool _firstUpdate = true;
 	
 	// Use this for initialization
 	private void Start()
@@ -113,12 +112,6 @@ public class PlayerActions : MonoBehaviour
 	{
 		if (CanMove)
 		{
-			if (_firstUpdate)
-			{
-				_startTime = Level.frameCount;
-				_firstUpdate = false;
-			}
-			
 			if (IsAlive)
 			{
 				if (isReplay)

@@ -99,13 +99,13 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Calls the named method, with its argument, on every behaviour of the object that has it.
+		/// Calls the named method, with its arguments, on every behaviour of the object that has it.
 		/// </summary>
-		public static void Send(GameObject gameObject, string method, object argument)
+		public static void Send(GameObject gameObject, string method, params object[] arguments)
 		{
 			foreach (Component component in gameObject.components.ToArray())
 			{
-				Method(component.GetType(), method)?.Invoke(component, new object[] { argument });
+				Method(component.GetType(), method)?.Invoke(component, arguments);
 			}
 		}
 
