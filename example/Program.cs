@@ -220,7 +220,7 @@ public static class Program
 	/// Scene 0 is the menu, 1 the lobby, 2 the level, built from the names, components and public
 	/// fields that the scripts look up. Art is blank.
 	/// </summary>
-	public static List<GameObject> BuildScene(int scene)
+	private static List<GameObject> BuildScene(int scene)
 	{
 		if (scene == 0)
 		{
