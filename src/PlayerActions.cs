@@ -116,6 +116,12 @@ public class PlayerActions : MonoBehaviour
 			{
 				if (isReplay)
 				{
+					// As in PlayerInput: a frame with no recorded walk stands.
+					if (walkState != WalkState.JUMP)
+					{
+						walkState = WalkState.STAND;
+					}
+					
 					// Applies every entry whose frame offset has come due, so several inputs
 					// recorded in one frame all replay in that frame.
 					while (_inputQueue.Count > 0 && Level.frameCount - _startTime >= _inputQueue.Peek().Key)
