@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A fixed ring of prefab instances; a disabled component marks a free slot.
 /// </summary>
-public class Pool<T> : MonoBehaviour where T : MonoBehaviour
+public class Pool<T> where T : MonoBehaviour
 {
 	protected int totalObjects;
 	protected string objectName;
@@ -22,7 +22,7 @@ public class Pool<T> : MonoBehaviour where T : MonoBehaviour
 		for (int lcv = 0; lcv < totalObjects; lcv++)
 		{
 			// Create a new object and set its name
-			Transform newObj = (Transform)Instantiate(prefabObj);
+			Transform newObj = (Transform)Object.Instantiate(prefabObj);
 			newObj.parent = parentObj;
 			newObj.name = objectName + " " + lcv;
 		

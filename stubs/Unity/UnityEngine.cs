@@ -13,9 +13,17 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Copies the object's GameObject with its components and children; the copy joins the scene.
+		/// As in Unity, a component's constructor may not instantiate.
 		/// </summary>
 		public static Object Instantiate(Object original)
 		{
+			foreach (System.Diagnostics.StackFrame frame in new System.Diagnostics.StackTrace().GetFrames())
+			{
+				if (frame.GetMethod() is System.Reflection.ConstructorInfo && typeof(Component).IsAssignableFrom(frame.GetMethod().DeclaringType))
+				{
+					throw new InvalidOperationException("Instantiate is not allowed to be called from a MonoBehaviour constructor");
+				}
+			}
 			GameObject source = original as GameObject ?? ((Component)original).gameObject;
 			GameObject copy = source.Copy();
 			Engine.Roots.Add(copy);
