@@ -46,7 +46,7 @@ public class BulletController : MonoBehaviour
 	
 	protected void Move()
 	{
-		float accuracyFix = 0;
+		float xVelocity = 0;
 		if (MoveLeft)
 		{
 			if (sprite.scale.x < 0)
@@ -55,7 +55,7 @@ public class BulletController : MonoBehaviour
 				// negative while moving right, as in PlayerActions.
 				sprite.scale = new Vector3(-sprite.scale.x, sprite.scale.y, sprite.scale.z);
 			}
-			accuracyFix = -speed;
+			xVelocity = -speed;
 		}
 		
 		else
@@ -64,10 +64,10 @@ public class BulletController : MonoBehaviour
 			{	
 				sprite.scale = new Vector3(-sprite.scale.x, sprite.scale.y, sprite.scale.z);
 			}
-			accuracyFix = speed;
+			xVelocity = speed;
 		}
 		
 		// At 750 units/s with a 0.02 s step, a bullet moves 15 units per step.
-		transform.position = new Vector3(transform.position.x + (accuracyFix * Time.fixedDeltaTime), transform.position.y, transform.position.z);
+		transform.position = new Vector3(transform.position.x + (xVelocity * Time.fixedDeltaTime), transform.position.y, transform.position.z);
 	}
 }
